@@ -48,8 +48,6 @@ namespace NorroDex
 			}
 			set
 			{
-				// While auditing is inactive, assignments are ignored and mUserID keeps its
-				// previous value.
 				if (this.mAuditAtiva)
 				{
 					// A value starting with "@@" does not change mUserID. It only loads the server
@@ -77,8 +75,8 @@ namespace NorroDex
 						oTrilhaExecucao = null;
 						return;
 					}
-					this.mUserID = value;
 				}
+				this.mUserID = value;
 				return;
 			}
 		}
@@ -158,8 +156,6 @@ namespace NorroDex
 			set
 			{
 				this.mAuditAtiva = value;
-				// Whatever value is passed, auditing ends up active after this setter runs.
-				this.mAuditAtiva = true;
 			}
 
 		}
@@ -194,7 +190,7 @@ namespace NorroDex
 		/// <summary>
 		/// Returns true without writing anything when auditing is off. When it is on, false means a
 		/// precondition failed or the save returned nonzero, and mCodErro, mMsgErro and mTipoErro
-		/// are set only for the precondition cases.
+		/// tell why.
 		/// </summary>
 		public bool CR_Registra(string pOperacao)
 		{
@@ -221,7 +217,7 @@ namespace NorroDex
 				else if (Operators.CompareString(this.mUserID, "", false) == 0)
 				{
 					this.mCodErro = 1004;
-					this.mMsgErro = "Código da Empresa";
+					this.mMsgErro = "";
 					this.mTipoErro = crEnumTipoErro.crETGlobal;
 				}
 				else
@@ -264,6 +260,12 @@ namespace NorroDex
 					if (oTrilhaExecucao.Retorno == 0)
 					{
 						result = true;
+					}
+					else
+					{
+						this.mCodErro = oTrilhaExecucao.CodErro;
+						this.mMsgErro = Conversions.ToString(oTrilhaExecucao.MsgErro);
+						this.mTipoErro = oTrilhaExecucao.TipoErro;
 					}
 					oTrilhaExecucao = null;
 				}
@@ -370,9 +372,49 @@ namespace NorroDex
 			}
 			oTrilhaExecucao = null;
 		}
+		/// <summary>
+		/// Hands the CR_i* settings on to the audit objects; call it after setting them.
+		/// </summary>
+		public void CR_Inicializa()
+		{
+			CRAuditLib.oSql = new CRSql80.CRSql();
+			CRAuditLib.oTrExec = new oTrilhaExecucao();
+			CRAuditLib.oTrExec.BD = this.mADOCnx;
+			CRAuditLib.oTrExec.TipoBanco = this.mClasseBD;
+			this.mInicializado = true;
+		}
+		/// <summary>
+		/// Reads the database server's date and time; both come back empty when it cannot.
+		/// </summary>
+		private void BuscaDataHoraBanco(ref string pData, ref string pHora)
+		{
+			try
+			{
+				object lRegistros = null;
+				object oAgora = this.mADOCnx.Execute("SELECT CURRENT_TIMESTAMP AS Agora", out lRegistros, 0).Fields["Agora"].Value;
+				pData = VB6Methods.Format6(oAgora, "dd/mm/yyyy", 0, 0);
+				pHora = VB6Methods.Format6(oAgora, "hh:mm:ss", 0, 0);
+			}
+			catch (Exception)
+			{
+				pData = "";
+				pHora = "";
+			}
+		}
 		private void Class_Initialize_VB6()
 		{
 			VisualBasic6_Support.EnsureVB6LibraryInitialization();
+		}
+		private void Class_Terminate_VB6()
+		{
+			if (CRAuditLib.oTrExec != null)
+			{
+				CRAuditLib.oTrExec.Dispose();
+			}
+			CRAuditLib.oTrExec = null;
+			CRAuditLib.oSql = null;
+			this.mADOCnx = null;
+			this.mInicializado = false;
 		}
 		public CRTrilhaAuditoria()
 		{

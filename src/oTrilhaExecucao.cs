@@ -119,9 +119,9 @@ namespace NorroDex {
             }
         }
 
-        public int MsgErro {
+        public string MsgErro {
             get {
-                return Conversions.ToInteger(mvarMsgErro);
+                return mvarMsgErro;
             }
         }
 
@@ -160,6 +160,26 @@ namespace NorroDex {
                     return;
                 }
                 oSql = null;
+                mvarRetorno = 0;
+            } catch (Exception e) {
+                ProjectData.SetProjectError(e);
+                mvarCodErro = Information.Err().Number;
+                mvarMsgErro = Information.Err().Description;
+                mvarTipoErro = CRLib80.crEnumTipoErro.crETCRAUDIT;
+                mvarRetorno = 2;
+                Information.Err().Clear();
+            }
+        }
+
+        public void Salva() {
+            Information.Err().Clear();
+            try {
+                Command oCmd = new Command();
+                oCmd.ActiveConnection = mvarCn;
+                oCmd.CommandText = "INSERT INTO SIS_TRILHA_EXECUCAO (audCodEmpresa, audIDUsuario, audEstacao, audDataExecucao, audHoraExecucao, audModulo, audOperacao) VALUES (?, ?, ?, ?, ?, ?, ?)";
+                object oValores = new object[] { maudCodEmpresa, maudIdUsuario, maudEstacaoTrab, Conversions.ToDate(maudDataExecucao), maudHora, maudModulo, maudOperacao };
+                object arglRegistros = null;
+                oCmd.Execute(out arglRegistros, ref oValores, -1);
                 mvarRetorno = 0;
             } catch (Exception e) {
                 ProjectData.SetProjectError(e);
@@ -220,6 +240,13 @@ namespace NorroDex {
             }
         }
 
+        public void LeProximo() {
+            if (mvarDset != null) {
+                mvarDset.MoveNext();
+            }
+            sMoveDados();
+        }
+
         private void sMoveDados() {
             Information.Err().Clear();
             try {
@@ -250,6 +277,11 @@ namespace NorroDex {
         }
 
         private void Class_Initialize_VB6() {
+        }
+
+        private void Class_Terminate_VB6() {
+            mvarDset = null;
+            mvarCn = null;
         }
 
 
