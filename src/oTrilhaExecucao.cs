@@ -195,6 +195,9 @@ namespace NorroDex {
             Information.Err().Clear();
             try {
                 string sSql = "SELECT * FROM SIS_TRILHA_EXECUCAO";
+                if (mvarDset != null) {
+                    mvarDset.Close();
+                }
                 mvarDset = null;
                 sSql = sSql + " WHERE (audCodEmpresa=$[" + maudCodEmpresa + "]";
                 sSql = sSql + " OR audCodEmpresa=$[000])";
@@ -227,7 +230,6 @@ namespace NorroDex {
                     return;
                 }
                 sMoveDados();
-                mvarRetorno = 0;
                 return;
 
             } catch (Exception e) {

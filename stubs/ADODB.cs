@@ -76,6 +76,10 @@ namespace ADODB {
             mPosicao++;
         }
 
+        public void Close() {
+            mLinhas.Clear();
+        }
+
         internal object Valor(string Nome) => mLinhas[mPosicao][mColunas[Nome]];
     }
 

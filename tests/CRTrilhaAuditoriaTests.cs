@@ -158,5 +158,12 @@ public class CRTrilhaAuditoriaTests
         trilha.CR_MontaSet();
         Assert.Equal(2, trilha.CR_oRetorno);
         Assert.Contains("no such table", trilha.CR_oMsgErro);
+
+        // A listed entry that won't load is an error, not a read.
+        trilha.CR_iConexao.Execute(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "SIS_TRILHA_EXECUCAO.sql")), out _, -1);
+        Assert.True(trilha.CR_Registra("x"));
+        trilha.CR_iConexao.Execute("UPDATE SIS_TRILHA_EXECUCAO SET audModulo = audModulo + 40000", out _, -1);
+        trilha.CR_MontaSet();
+        Assert.Equal((2, 6), (trilha.CR_oRetorno, trilha.CR_oCodErro));
     }
 }
