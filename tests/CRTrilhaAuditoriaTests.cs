@@ -9,6 +9,8 @@ namespace CRAudit77.Tests;
 // One class, so that the tests run one at a time: the audit objects are shared, as in VB6.
 public class CRTrilhaAuditoriaTests
 {
+    private static readonly string Esquema = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "SIS_TRILHA_EXECUCAO.sql"));
+
     // A calling program's set-up, on a fresh SQLite database made from the shipped schema.
     private static CRTrilhaAuditoria Nova(string userID, bool comTabela = true)
     {
@@ -17,7 +19,7 @@ public class CRTrilhaAuditoriaTests
         cn.Open("Data Source=:memory:");
         if (comTabela)
         {
-            cn.Execute(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "SIS_TRILHA_EXECUCAO.sql")), out _, -1);
+            cn.Execute(Esquema, out _, -1);
         }
         CRTrilhaAuditoria trilha = new CRTrilhaAuditoria { CR_iConexao = cn, CR_iClasseBD = 0, CR_iAuditAtiva = true };
         trilha.CR_Inicializa();
@@ -160,7 +162,7 @@ public class CRTrilhaAuditoriaTests
         Assert.Contains("no such table", trilha.CR_oMsgErro);
 
         // A listed entry that won't load is an error, not a read.
-        trilha.CR_iConexao.Execute(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "SIS_TRILHA_EXECUCAO.sql")), out _, -1);
+        trilha.CR_iConexao.Execute(Esquema, out _, -1);
         Assert.True(trilha.CR_Registra("x"));
         trilha.CR_iConexao.Execute("UPDATE SIS_TRILHA_EXECUCAO SET audModulo = audModulo + 40000", out _, -1);
         trilha.CR_MontaSet();
