@@ -138,9 +138,6 @@ namespace NorroDex
 			}
 			set
 			{
-				// Assigning an existing connection replaces the new one straight away, so only
-				// value is kept.
-				this.mADOCnx = new Connection();
 				this.mADOCnx = value;
 			}
 		}

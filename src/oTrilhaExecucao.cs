@@ -96,7 +96,6 @@ namespace NorroDex {
             }
 
             set {
-                mvarCn = new ConnectionClass();
                 mvarCn = value;
             }
         }

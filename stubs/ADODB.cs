@@ -25,9 +25,6 @@ namespace ADODB {
         }
     }
 
-    public class ConnectionClass : Connection {
-    }
-
     // Runs CommandText with its "?" markers (outside quotes) bound, in order, to the values of the Parameters array.
     public class Command {
         public Connection ActiveConnection { get; set; }
