@@ -72,12 +72,10 @@ namespace NorroDex
 							oTrilhaExecucao.Hora = VB6Methods.Format6(DateAndTime.TimeOfDay, "hh:mm:ss", 0, 0);
 							this.sHora = oTrilhaExecucao.Hora;
 						}
-						oTrilhaExecucao = null;
 						return;
 					}
 				}
 				this.mUserID = value;
-				return;
 			}
 		}
 		public string CR_aNomeComputador
@@ -261,10 +259,9 @@ namespace NorroDex
 					else
 					{
 						this.mCodErro = oTrilhaExecucao.CodErro;
-						this.mMsgErro = Conversions.ToString(oTrilhaExecucao.MsgErro);
+						this.mMsgErro = oTrilhaExecucao.MsgErro;
 						this.mTipoErro = oTrilhaExecucao.TipoErro;
 					}
-					oTrilhaExecucao = null;
 				}
 			}
 			return result;
@@ -316,10 +313,9 @@ namespace NorroDex
 			else if (this.mRetorno == 2)
 			{
 				this.mCodErro = oTrilhaExecucao.CodErro;
-				this.mMsgErro = Conversions.ToString(oTrilhaExecucao.MsgErro);
+				this.mMsgErro = oTrilhaExecucao.MsgErro;
 				this.mTipoErro = oTrilhaExecucao.TipoErro;
 			}
-			oTrilhaExecucao = null;
 		}
 		/// <summary>
 		/// Advances the listing opened by CR_MontaSet, using the same return codes. Any other
@@ -342,10 +338,9 @@ namespace NorroDex
 			else if (this.mRetorno == 2)
 			{
 				this.mCodErro = oTrilhaExecucao.CodErro;
-				this.mMsgErro = Conversions.ToString(oTrilhaExecucao.MsgErro);
+				this.mMsgErro = oTrilhaExecucao.MsgErro;
 				this.mTipoErro = oTrilhaExecucao.TipoErro;
 			}
-			oTrilhaExecucao = null;
 		}
 		/// <summary>
 		/// Deletes the trail entries matching the company and the optional user and date range.
@@ -364,10 +359,9 @@ namespace NorroDex
 			if (this.mRetorno == 2)
 			{
 				this.mCodErro = oTrilhaExecucao.CodErro;
-				this.mMsgErro = Conversions.ToString(oTrilhaExecucao.MsgErro);
+				this.mMsgErro = oTrilhaExecucao.MsgErro;
 				this.mTipoErro = oTrilhaExecucao.TipoErro;
 			}
-			oTrilhaExecucao = null;
 		}
 		/// <summary>
 		/// Hands the CR_i* settings on to the audit objects; call it after setting them.

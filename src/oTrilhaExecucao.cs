@@ -158,7 +158,6 @@ namespace NorroDex {
                     mvarRetorno = 2;
                     return;
                 }
-                oSql = null;
                 mvarRetorno = 0;
             } catch (Exception e) {
                 ProjectData.SetProjectError(e);
@@ -223,7 +222,6 @@ namespace NorroDex {
                     mvarRetorno = 2;
                     return;
                 }
-                oSql = null;
                 if (mvarDset.EOF) {
                     mvarRetorno = 1;
                     return;
