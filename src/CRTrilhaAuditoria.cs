@@ -427,7 +427,7 @@ namespace NorroDex
 		public void Dispose()
 		{
 			this.Dispose(true);
-			System.GC.SuppressFinalize(this);
+			GC.SuppressFinalize(this);
 		}
 		protected virtual void Dispose(bool disposing)
 		{

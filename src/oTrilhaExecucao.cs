@@ -136,7 +136,7 @@ namespace NorroDex {
                 string sSql = "DELETE FROM SIS_TRILHA_EXECUCAO";
                 sSql = sSql + " WHERE (audCodEmpresa=$[" + maudCodEmpresa + "]";
                 sSql = sSql + " OR audCodEmpresa=$[000])";
-                if ((Operators.CompareString(maudIdUsuario, "", false) != 0)) {
+                if (Operators.CompareString(maudIdUsuario, "", false) != 0) {
                     sSql = sSql + " AND audIDUsuario=$[" + maudIdUsuario + "]";
                 }
                 if (VBLibrary.VB6Methods.IsDate6(maudDataExecucao)) {
@@ -149,8 +149,8 @@ namespace NorroDex {
                 }
                 CRSql80.CRSql oSql = CRAuditLib.oSql;
                 if (oSql.CR_Traduz(sSql, false)) {
-                    object arglRegistros = null;
-                    mvarCn.Execute(oSql.CR_SQLGerado, out arglRegistros, -1);
+                    object lRegistros = null;
+                    mvarCn.Execute(oSql.CR_SQLGerado, out lRegistros, -1);
                 } else {
                     mvarCodErro = 1019;
                     mvarMsgErro = oSql.CR_MsgErro;
@@ -176,8 +176,8 @@ namespace NorroDex {
                 oCmd.ActiveConnection = mvarCn;
                 oCmd.CommandText = "INSERT INTO SIS_TRILHA_EXECUCAO (audCodEmpresa, audIDUsuario, audEstacao, audDataExecucao, audHoraExecucao, audModulo, audOperacao) VALUES (?, ?, ?, ?, ?, ?, ?)";
                 object oValores = new object[] { maudCodEmpresa, maudIdUsuario, maudEstacaoTrab, Conversions.ToDate(maudDataExecucao), maudHora, maudModulo, maudOperacao };
-                object arglRegistros = null;
-                oCmd.Execute(out arglRegistros, ref oValores, -1);
+                object lRegistros = null;
+                oCmd.Execute(out lRegistros, ref oValores, -1);
                 mvarRetorno = 0;
             } catch (Exception e) {
                 ProjectData.SetProjectError(e);
@@ -199,7 +199,7 @@ namespace NorroDex {
                 mvarDset = null;
                 sSql = sSql + " WHERE (audCodEmpresa=$[" + maudCodEmpresa + "]";
                 sSql = sSql + " OR audCodEmpresa=$[000])";
-                if ((Operators.CompareString(maudIdUsuario, "", false) != 0)) {
+                if (Operators.CompareString(maudIdUsuario, "", false) != 0) {
                     sSql = sSql + " AND audIDUsuario=$[" + maudIdUsuario + "]";
                 }
                 if (VBLibrary.VB6Methods.IsDate6(maudDataExecucao)) {
@@ -213,8 +213,8 @@ namespace NorroDex {
                 sSql = sSql + " ORDER BY audIDUsuario ASC,audDataExecucao DESC,audHoraExecucao DESC";
                 CRSql80.CRSql oSql = CRAuditLib.oSql;
                 if (oSql.CR_Traduz(sSql, false)) {
-                    object ArgRegistros = null;
-                    this.mvarDset = mvarCn.Execute(oSql.CR_SQLGerado, out ArgRegistros, 0);
+                    object lRegistros = null;
+                    mvarDset = mvarCn.Execute(oSql.CR_SQLGerado, out lRegistros, 0);
                 } else {
                     mvarCodErro = 1019;
                     mvarMsgErro = oSql.CR_MsgErro;
@@ -227,8 +227,6 @@ namespace NorroDex {
                     return;
                 }
                 sMoveDados();
-                return;
-
             } catch (Exception e) {
                 ProjectData.SetProjectError(e);
                 mvarCodErro = Information.Err().Number;
@@ -249,11 +247,11 @@ namespace NorroDex {
         private void sMoveDados() {
             Information.Err().Clear();
             try {
-                if (this.mvarDset == null) {
+                if (mvarDset == null) {
                     mvarRetorno = 1;
                     return;
                 }
-                if ((mvarDset.EOF)) {
+                if (mvarDset.EOF) {
                     mvarRetorno = 1;
                     return;
                 }
