@@ -1,5 +1,3 @@
-using System.Runtime.CompilerServices;
-using Microsoft.VisualBasic;
 using Microsoft.VisualBasic.CompilerServices;
 
 namespace NorroDex
